@@ -467,7 +467,7 @@ public partial class MainWindow : ReactiveWindow<MainViewModel>
         // Enter runs the navigate command through a key binding on the text box, so it only acts
         // while the address bar has focus.
         var navigateOnEnter = new KeyBinding { Gesture = KeyGesture.Parse("Enter") };
-        navigateOnEnter.Bind(KeyBinding.CommandProperty, new ReflectionBinding("NavigateAddressCommand"));
+        navigateOnEnter.Bind(KeyBinding.CommandProperty, new ReflectionBinding("DataContext.NavigateAddressCommand") { Source = addressBar });
         addressBar.KeyBindings.Add(navigateOnEnter);
 
         var addressNavBar = Named(new Border
