@@ -2,21 +2,20 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using AgentUp.Desktop.Features.Workspaces.Views;
 
 namespace AgentUp.Desktop.Tests;
 
 public class BrowserTests
 {
-    private static MainWindowWithPort OpenOnHttpPort()
+    private static (MainWindow Window, List<Uri?> Targets) OpenOnHttpPort()
     {
         var window = Ui.Open(new FakeServer());
         var targets = new List<Uri?>();
         window.ViewModel().NavigateAddressCommand.Subscribe(targets.Add);
         window.ClickItem("SubNavBar", 1);
-        return new(window, targets);
+        return (window, targets);
     }
-
-    private sealed record MainWindowWithPort(Features.Workspaces.Views.MainWindow Window, List<Uri?> Targets);
 
     [AvaloniaFact]
     public void An_http_port_opens_in_the_browser_view_or_the_banner_says_why_not()
