@@ -12,7 +12,7 @@ public class BrowserTests
     {
         var window = Ui.Open(new FakeServer());
         var targets = new List<Uri?>();
-        window.ViewModel().NavigateAddressCommand.Subscribe(targets.Add);
+        window.ViewModel!.NavigateAddressCommand.Subscribe(targets.Add);
         window.ClickItem("SubNavBar", 1);
         return (window, targets);
     }
@@ -53,9 +53,9 @@ public class BrowserTests
     {
         var (window, _) = OpenOnHttpPort();
         var pressed = new List<string>();
-        window.ViewModel().BrowserBackCommand.Subscribe(_ => pressed.Add("back"));
-        window.ViewModel().BrowserForwardCommand.Subscribe(_ => pressed.Add("forward"));
-        window.ViewModel().BrowserReloadCommand.Subscribe(_ => pressed.Add("reload"));
+        window.ViewModel!.BrowserBackCommand.Subscribe(_ => pressed.Add("back"));
+        window.ViewModel!.BrowserForwardCommand.Subscribe(_ => pressed.Add("forward"));
+        window.ViewModel!.BrowserReloadCommand.Subscribe(_ => pressed.Add("reload"));
 
         window.Click(window.Find<Button>("BrowserBackButton"));
         window.Click(window.Find<Button>("BrowserForwardButton"));

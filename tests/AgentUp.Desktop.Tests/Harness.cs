@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
-using AgentUp.Desktop.Features.Workspaces.ViewModels;
 using AgentUp.Desktop.Features.Workspaces.Views;
 using AgentUp.Desktop.Services;
 
@@ -72,8 +71,6 @@ public static class Ui
         }
         Assert.True(condition());
     }
-
-    public static MainViewModel ViewModel(this MainWindow window) => window.ViewModel!;
 
     public static T Find<T>(this Window window, string name) where T : Control => window.FindControl<T>(name)!;
 

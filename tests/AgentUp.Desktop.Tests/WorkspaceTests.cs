@@ -14,7 +14,7 @@ public class WorkspaceTests
 
         var list = window.Find<ScrollViewer>("WorkspaceListExpanded");
         Assert.Equal(["shop", "notes"], list.GetVisualDescendants().OfType<TextBlock>().Select(text => text.Text));
-        Assert.Equal("shop", window.ViewModel().Sidebar.SelectedWorkspace!.Name);
+        Assert.Equal("shop", window.ViewModel!.Sidebar.SelectedWorkspace!.Name);
         Assert.Equal(["WorkspaceDetail"], window.MainStates());
         Assert.Equal("Online", window.Find<TextBlock>("ServerStatusText").Text);
         Assert.Equal(Color.FromUInt32(0xFF35A98B), ((ISolidColorBrush)window.Find<Border>("ServerStatusBadge").BorderBrush!).Color);
@@ -27,7 +27,7 @@ public class WorkspaceTests
         var window = Ui.Open(server);
         await Ui.Until(() => window.MainStates().SequenceEqual(["ErrorPanel"]));
         Assert.Equal("Offline", window.Find<TextBlock>("ServerStatusText").Text);
-        Assert.Contains("Connection refused", window.ViewModel().Sidebar.ErrorMessage);
+        Assert.Contains("Connection refused", window.ViewModel!.Sidebar.ErrorMessage);
 
         server.Down = false;
         window.Click(window.Find<Panel>("ErrorPanel").GetVisualDescendants().OfType<Button>().Single());
@@ -50,11 +50,11 @@ public class WorkspaceTests
         window.ClickItem("WorkspaceListExpanded", 1);
 
         window.Click(window.Find<Button>("ReloadButton"));
-        await Ui.Until(() => window.ViewModel().Sidebar.SelectedWorkspace?.Id == "notes");
+        await Ui.Until(() => window.ViewModel!.Sidebar.SelectedWorkspace?.Id == "notes");
 
         server.Workspaces = FakeServer.Shop.Replace("\"notes\"", "\"other\"");
         window.Click(window.Find<Button>("ReloadButton"));
-        await Ui.Until(() => window.ViewModel().Sidebar.SelectedWorkspace?.Id == "shop");
+        await Ui.Until(() => window.ViewModel!.Sidebar.SelectedWorkspace?.Id == "shop");
     }
 
     [AvaloniaFact]
@@ -73,6 +73,6 @@ public class WorkspaceTests
         window.Click(window.Find<Button>("SidebarToggle"));
         Assert.Equal((true, false), (expanded.IsVisible, collapsed.IsVisible));
         Assert.True(window.Find<Border>("SidebarRail").Bounds.Width > collapsedWidth + 100);
-        Assert.Equal(window.ViewModel().Sidebar.Workspaces[1], window.List("WorkspaceListExpanded").SelectedItem);
+        Assert.Equal(window.ViewModel!.Sidebar.Workspaces[1], window.List("WorkspaceListExpanded").SelectedItem);
     }
 }
